@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public static class IsGuest 
+{
+
+       public static bool isGuest = false;
+   
+}

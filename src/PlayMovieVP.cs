@@ -1,0 +1,36 @@
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.Video;
+
+public class PlayMovieVP : MonoBehaviour
+{
+    VideoPlayer videoPlayer;
+    public GameObject loadingCircle;
+
+    void Start()
+    {
+        loadingCircle.SetActive(false);
+        videoPlayer = GetComponent<VideoPlayer>();
+        videoPlayer.loopPointReached += DingDong;
+        videoPlayer.Play();
+        StartCoroutine(LoadSceneAsync());
+    }
+
+    void DingDong(VideoPlayer player)
+    {
+        print("DING DONG - Video Ended");
+        loadingCircle.SetActive(true);
+    }
+
+    IEnumerator LoadSceneAsync()
+    {
+        AsyncOperation async = SceneManager.LoadSceneAsync("Player");
+
+        while (!async.isDone)
+        {
+            yield return null;
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+using UnityEngine.UI;
+
+public class SetBackground : MonoBehaviour
+{
+    public void SetBG(int id)
+    {
+        BackgroundSwitch.SetCorrectBackground(id);
+    }
+}

@@ -1,0 +1,12 @@
+using UnityEngine;
+
+public class SetPlayerButtons : MonoBehaviour
+{
+    void OnEnable()
+    {
+    }
+
+    private void SetMeUp()
+    {
+    }
+}

@@ -1,0 +1,14 @@
+using UnityEngine;
+
+public class SettingsHandler : MonoBehaviour
+{
+    public void GoToStore()
+    {
+        Application.OpenURL("https://cynevel.example/");
+    }
+
+    public void GoToTerms()
+    {
+        Application.OpenURL("https://cynevel.example/terms/");
+    }
+}
