@@ -1,0 +1,7 @@
+public static class User 
+{
+
+       public static string token;
+       public static string serverUrl;
+   
+}
