@@ -29,7 +29,7 @@ namespace UnityEngine
         static int pendingFrame;
         static AsyncOperation pendingLoad;
 
-        public static IEnumerable<GameObject> roots => objects.Where(o => o.transform.parent == null).ToList();
+        public static IEnumerable<GameObject> roots => objects.Where(o => o.transform.parent == null && !o.prefab).ToList();
 
         // A prefab is kept out of the scene: no messages, not shown.
         public static void Prefab(GameObject go) => go.prefab = true;
