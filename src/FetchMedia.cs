@@ -57,7 +57,7 @@ public class FetchMedia : MonoBehaviour
             {
                 var mediaData = JSON.Parse(www.downloadHandler.text);
 
-                for (int i = 0; i < mediaData.Count - 1; i++)
+                for (int i = 0; i < mediaData.Count; i++)
                 {
                     var entry = mediaData[i];
                     var verseHandling = entry["VerseHandling"];

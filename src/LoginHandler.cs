@@ -55,6 +55,7 @@ public class LoginHandler : MonoBehaviour
         if (username.text == "" || password.text == "")
         {
             errorText.text = "Username or password missing";
+            return;
         }
 
 

@@ -313,6 +313,7 @@ public class UiHandler : MonoBehaviour
             Destroy(holderList[i]);
         }
         holderList.Clear();
+        AudioPlayer.instance.trackHolderList.Clear();
     }
 
     public void CreatePlayList(string artist, string title,int id, int playerId, Sprite artistSprite)
