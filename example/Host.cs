@@ -62,6 +62,11 @@ public static class Host
             Console.WriteLine("no single object " + words[0] + " with a member to use");
             return 0;
         }
+        if (target.GetComponent<Selectable>() is { interactable: false })
+        {
+            Console.WriteLine(words[0] + " is not interactable");
+            return 0;
+        }
         var args = words.Skip(2).ToArray();
         try
         {

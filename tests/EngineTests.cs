@@ -19,6 +19,7 @@ public class EngineTests : AppTest
     [Fact]
     public void CamerRigFollowsItsMarbleAndCameraDistanceFramesItsCollider()
     {
+        Load("LoginScene"); // a settled scene: no switch pending that would take these objects away
         var marble = new GameObject("Marble");
         var rig = new GameObject("Rig").AddComponent<CamerRig>();
         rig.marble = marble;
