@@ -74,6 +74,7 @@ public static class Scenes
         var fetch = Make<FetchMedia>("FetchMedia");
         fetch.url = serverUrl;
         fetch.mixHolderPrefab = fetch.myMediaHolderPrefab = Prefab(Make<MediaHolder>("MediaHolder"));
+        fetch.mixHolderPrefab.GetComponent<MediaHolder>().downloadImage.fillAmount = 0;
         fetch.myMediaGrid = Grid(Child("MyMediaGrid", fetch.gameObject).transform);
         fetch.myMixGrid = Grid(Child("MixGrid", fetch.gameObject).transform);
         fetch.myRythmGrid = Grid(Child("RythmGrid", fetch.gameObject).transform);
