@@ -93,11 +93,17 @@ public abstract class AppTest
         return new HttpClient().PostAsync(url, form).Result.StatusCode;
     }
 
-    protected static void LogIn(string email = "ana@example.com", string password = "ana-pass", int tiles = 5)
+    // The login scene once its start's logout is answered, then these commands.
+    protected static void AtLogin(params string[] commands)
     {
         Load("LoginScene");
         Until(() => Text("ErrorText") == "Logged Out");
-        Run("Username text " + email, "Password text " + password, "LoginHandler Login");
+        Run(commands);
+    }
+
+    protected static void LogIn(string email = "ana@example.com", string password = "ana-pass", int tiles = 5)
+    {
+        AtLogin("Username text " + email, "Password text " + password, "LoginHandler Login");
         Until(() => Engine.scene == "Player" && Children("MyMediaGrid") == tiles);
     }
 

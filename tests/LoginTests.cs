@@ -9,9 +9,7 @@ public class LoginTests : AppTest
     [Fact]
     public void LogInKeepsTheTokenAndOpensThePlayerWithTheUsersSongs()
     {
-        Load("LoginScene");
-        Until(() => Text("ErrorText") == "Logged Out");
-        Run("Username text ana@example.com", "Password text wrong", "LoginHandler Login");
+        AtLogin("Username text ana@example.com", "Password text wrong", "LoginHandler Login");
         Until(() => Text("ErrorText") == "HTTP/1.1 401 Unauthorized");
 
         Run("Password text", "LoginHandler Login");
@@ -35,8 +33,7 @@ public class LoginTests : AppTest
     {
         LogIn();
         var token = User.token;
-        Load("LoginScene");
-        Until(() => Text("ErrorText") == "Logged Out");
+        AtLogin();
         Assert.Equal("LogIn", Text("ButtonText"));
         Assert.Equal(HttpStatusCode.Unauthorized, FetchStatus(token));
 
@@ -84,9 +81,7 @@ public class LoginTests : AppTest
     [Fact]
     public void FetchUserMediaFromTheLoginScreenLogsTheAnswer()
     {
-        Load("LoginScene");
-        Until(() => Text("ErrorText") == "Logged Out");
-        Run("Username text ben@example.com", "Password text ben-pass", "LoginHandler Login");
+        AtLogin("Username text ben@example.com", "Password text ben-pass", "LoginHandler Login");
         Until(() => Text("ButtonText") == "LogOut");
         var log = Log(() =>
         {

@@ -15,6 +15,9 @@ public class PlayerTests : AppTest
         Assert.Equal("Campfire", Text("RythmGrid/1/TrackNameText"));
         Assert.Equal(64, Get<Image>("MixGrid/1/ArtistImage").sprite.texture.width);
         Assert.Contains("FetchMedia/MixGrid/MediaHolder(Clone) | at 0,300 size 450x300", Host.Show());
+        var song = FetchMedia.instance.GetSongById(1);
+        Assert.Equal(new[] { "Intro: count in", "Up before the sun", "Down the empty road" }, song.versesList.Select(v => v.verseLyrics));
+        Assert.Equal((3f, 1f, 0.5f), (song.versesList[2].verseStart, song.beats4, song.beats0));
 
         LogIn("ben@example.com", "ben-pass", 3);
         Assert.Equal("Night Drive", Text("MixGrid/1/TrackNameText"));
@@ -24,8 +27,9 @@ public class PlayerTests : AppTest
     public void DownloadingASongFetchesEveryStemAndPutsItInThePlaylist()
     {
         LogIn();
-        Run("MixGrid/1 HandleButton");
+        Run("MixGrid/1 HandleButton", "MixGrid/1 HandleButton");
         Assert.True(Host.Find("MixGrid/1/KnightRider").activeSelf);
+        Assert.Equal("downloadingButtonSprite", Sprite("MixGrid/1/ButtonImage"));
         Assert.Equal("0 / 1", Text("DownloadedText"));
         var song = FetchMedia.instance.GetSongById(1);
         Until(() => song.addToPlayList);
@@ -162,7 +166,12 @@ public class PlayerTests : AppTest
         Assert.True(Sources.masterSource.isPlaying);
         Assert.InRange(Sources.masterSource.time, 3, 4.2f);
 
-        Run("UiHandler ActivateLooping");
+        Run("AudioPlayer HoldMusicSlider", "MixPlayer/TrackTimeSlider value 0.9", "AudioPlayer ChangeMusicTimePosition");
+        Assert.Equal(1, Get<Slider>("MixPlayer/EndLoopTimeSlider").value);
+        Run("MixPlayer/EndLoopTimeSlider value 0.75", "AudioPlayer SetEndLoopTime");
+        Run("AudioPlayer HoldMusicSlider", "MixPlayer/TrackTimeSlider value 0.1", "AudioPlayer ChangeMusicTimePosition");
+        Assert.Equal(0, Get<Slider>("MixPlayer/StartLoopTimeSlider").value);
+        Run("MixPlayer/StartLoopTimeSlider value 0.5", "AudioPlayer SetStartLoopTime", "UiHandler ActivateLooping");
         Frames(3);
         Assert.False(Sources.masterSource.isPlaying);
         Assert.Equal("00:03:00", Text("MixPlayer/CurrentTimeText"));
@@ -266,6 +275,8 @@ public class PlayerTests : AppTest
         Assert.Equal("B3", Sprite("Background"));
         Run("SetBackground SetBG 9");
         Assert.Contains("Background | sprite B9", Host.Show());
+        Run("SetBackground SetBG 12");
+        Assert.Equal("B1", Sprite("Background"));
     }
 
     [Fact]

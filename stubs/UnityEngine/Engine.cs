@@ -17,8 +17,8 @@ namespace UnityEngine
         public static readonly Dictionary<string, Action> scenes = new Dictionary<string, Action>();
         public static string scene;
         public static bool quitRequested;
-        public static int frame;
-        public static float time;
+        static int frame;
+        static float time;
 
         internal static readonly List<GameObject> objects = new List<GameObject>();
         internal static readonly List<Object> destroyQueue = new List<Object>();

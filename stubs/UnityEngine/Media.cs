@@ -124,7 +124,7 @@ namespace UnityEngine.Video
         public delegate void EventHandler(VideoPlayer source);
         public event EventHandler loopPointReached;
         public double length;
-        public double time;
+        double time;
         public bool isPlaying { get; private set; }
 
         public void Play() => isPlaying = true;

@@ -55,7 +55,7 @@ namespace UnityEngine.UI
         [SerializeField] RectOffset paddingField = new RectOffset();
         readonly float[,] totals = new float[2, 3];
 
-        public RectOffset padding { get => paddingField; set => paddingField = value; }
+        public RectOffset padding => paddingField;
         protected RectTransform rectTransform => (RectTransform)transform;
         protected List<RectTransform> rectChildren { get; } = new List<RectTransform>();
 
