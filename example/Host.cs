@@ -42,7 +42,19 @@ public static class Host
     // Runs one command; returns how long to let frames run before the next one.
     public static float Run(string line)
     {
-        var words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+        try
+        {
+            return Execute(line.Split(' ', StringSplitOptions.RemoveEmptyEntries));
+        }
+        catch (Exception e)
+        {
+            Debug.LogError((e as TargetInvocationException)?.InnerException ?? e);
+            return 0;
+        }
+    }
+
+    static float Execute(string[] words)
+    {
         switch (words.FirstOrDefault())
         {
             case null:
@@ -68,37 +80,24 @@ public static class Host
             return 0;
         }
         var args = words.Skip(2).ToArray();
-        try
+        var value = string.Join(" ", args);
+        foreach (var component in target.GetComponents<Component>())
         {
-            foreach (var component in target.GetComponents<Component>())
-            {
-                var type = component.GetType();
-                var method = type.GetMethods().FirstOrDefault(m => m.Name == words[1] && m.GetParameters().Length == args.Length);
-                if (method != null)
-                {
-                    method.Invoke(component, method.GetParameters().Select((p, i) => Convert.ChangeType(args[i], p.ParameterType, CultureInfo.InvariantCulture)).ToArray());
-                    return 0;
-                }
-                var field = type.GetField(words[1]);
-                var property = type.GetProperty(words[1]);
-                var value = string.Join(" ", args);
-                if (field != null)
-                {
-                    field.SetValue(component, Convert.ChangeType(value, field.FieldType, CultureInfo.InvariantCulture));
-                    return 0;
-                }
-                if (property?.CanWrite == true)
-                {
-                    property.SetValue(component, Convert.ChangeType(value, property.PropertyType, CultureInfo.InvariantCulture));
-                    return 0;
-                }
-            }
-            Console.WriteLine("no member " + words[1] + " on " + words[0]);
+            var type = component.GetType();
+            var method = type.GetMethods().FirstOrDefault(m => m.Name == words[1] && m.GetParameters().Length == args.Length);
+            var field = type.GetField(words[1]);
+            var property = type.GetProperty(words[1]);
+            if (method != null)
+                method.Invoke(component, method.GetParameters().Select((p, i) => Convert.ChangeType(args[i], p.ParameterType, CultureInfo.InvariantCulture)).ToArray());
+            else if (field != null)
+                field.SetValue(component, Convert.ChangeType(value, field.FieldType, CultureInfo.InvariantCulture));
+            else if (property?.CanWrite == true)
+                property.SetValue(component, Convert.ChangeType(value, property.PropertyType, CultureInfo.InvariantCulture));
+            else
+                continue;
+            return 0;
         }
-        catch (Exception e)
-        {
-            Debug.LogError((e as TargetInvocationException)?.InnerException ?? e);
-        }
+        Console.WriteLine("no member " + words[1] + " on " + words[0]);
         return 0;
     }
 

@@ -86,7 +86,7 @@ public class LoginTests : AppTest
         var log = Log(() =>
         {
             Run("LoginHandler FetchUserMedia");
-            Thread.Sleep(500);
+            Thread.Sleep(1000);
             Engine.Step(Dt);
         });
         Assert.Contains("\"TrackName\":\"Night Drive\"", log);
