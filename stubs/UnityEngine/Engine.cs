@@ -44,12 +44,12 @@ namespace UnityEngine
                 source.Advance(dt);
             foreach (var video in Live<VideoPlayer>())
                 video.Advance(dt);
-            foreach (var b in Live<MonoBehaviour>().Where(b => !b.started))
+            foreach (var b in Live<MonoBehaviour>().Where(b => !b.started && b.enabledSent))
             {
                 b.started = true;
                 Send(b, "Start");
             }
-            foreach (var b in Live<MonoBehaviour>().Where(b => b.started))
+            foreach (var b in Live<MonoBehaviour>().Where(b => b.started && b.enabledSent))
                 Send(b, "Update");
             foreach (var c in coroutines.ToList())
             {
