@@ -501,6 +501,10 @@ public class AudioPlayer : MonoBehaviour
             return;
         if (!sources.masterSource.isPlaying)
         {
+            //end the fades of an earlier stop, so that they stop nothing played now
+            foreach (var fade in fadeVolumes)
+                fade.Key.volume = fade.Value;
+            fadeVolumes.Clear();
             //play sources
             sources.masterSource.Play();
             sources.rythmSource.Play();
@@ -634,20 +638,23 @@ public class AudioPlayer : MonoBehaviour
         UiHandler.instance.ActivateBeatToggles(true);
 
     }
+    Dictionary<AudioSource, float> fadeVolumes = new Dictionary<AudioSource, float>(); // volume of each fading source before its fade
     void StopAudioSourceWithoutCkicking(AudioSource _source)
     {
-        StartCoroutine(FadeOutAudioSource(_source, 0.2f));
+        if (!fadeVolumes.ContainsKey(_source))
+            StartCoroutine(FadeOutAudioSource(_source, 0.2f));
 
     }
     IEnumerator FadeOutAudioSource(AudioSource _source, float decreasePerFrame = 0.2f)
     {
-        float originalVolume = _source.volume;
-        while (_source.volume > 0)
+        float originalVolume = fadeVolumes[_source] = _source.volume;
+        while (_source.volume > 0 && fadeVolumes.ContainsKey(_source))
         {
             _source.volume -= decreasePerFrame;
             yield return null;
         }
-        _source.Stop();
+        if (fadeVolumes.Remove(_source))
+            _source.Stop();
         _source.volume = originalVolume;
     }
     public void PauseCurrentTrack()

@@ -130,8 +130,12 @@ public class PlayerTests : AppTest
         Run("AudioPlayer LoadMixPlaylist", "AudioPlayer LoadMixPlaylist");
         Frames(0.5f);
         Assert.Equal(2, Children("MixPlayer/PlayerGrid"));
+        Assert.Equal(1, Sources.masterSource.volume);
 
-        Run("AudioPlayer NextTrack");
+        Run("AudioPlayer PlayCurrentTrack", "AudioPlayer NextTrack");
+        Frames(0.5f);
+        Assert.True(Sources.masterSource.isPlaying && Sources.drumSource.isPlaying);
+        Assert.Equal(1, Sources.masterSource.volume);
         Assert.Equal("Morning Run", Text("MixPlayer/SongText"));
         Assert.Equal(Color.cyan, Get<Text>("MixPlayer/PlayerGrid/1/TitleName").color);
         Run("AudioPlayer PreviousTrack");
