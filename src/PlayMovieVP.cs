@@ -15,13 +15,13 @@ public class PlayMovieVP : MonoBehaviour
         videoPlayer = GetComponent<VideoPlayer>();
         videoPlayer.loopPointReached += DingDong;
         videoPlayer.Play();
-        StartCoroutine(LoadSceneAsync());
     }
 
     void DingDong(VideoPlayer player)
     {
         print("DING DONG - Video Ended");
         loadingCircle.SetActive(true);
+        StartCoroutine(LoadSceneAsync());
     }
 
     IEnumerator LoadSceneAsync()

@@ -97,11 +97,15 @@ public class LoginTests : AppTest
     {
         Load("Intro");
         var circle = Host.Find("LoadingCircle");
+        Run("Video length 0.5");
+        Frames(0.4f);
+        Assert.Equal("Intro", Engine.scene);
         Assert.True(Get<UnityEngine.Video.VideoPlayer>("Video").isPlaying);
         Assert.False(circle.activeSelf);
-        var log = Log(() => Engine.Step(Dt));
+        var log = Log(() => Frames(0.1f));
         Assert.Contains("DING DONG - Video Ended", log);
         Assert.True(circle.activeSelf);
+        Engine.Step(Dt);
         Assert.Equal("Player", Engine.scene);
     }
 }
