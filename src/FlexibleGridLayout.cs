@@ -53,6 +53,8 @@ public class FlexibleGridLayout : LayoutGroup
         {
             columns = Mathf.CeilToInt(transform.childCount / (float)rows);
         }
+        rows = Mathf.Max(rows, 1);
+        columns = Mathf.Max(columns, 1);
 
         float parentWidth = rectTransform.rect.width;
         float parentHeight = rectTransform.rect.height;

@@ -34,6 +34,11 @@ public class RuleTests : AppTest
         grid.fitType = FlexibleGridLayout.FitTypes.UNIFORM;
         Engine.Step(Dt);
         Assert.Equal((2, 2, 135f), (grid.rows, grid.columns, tiles[2].sizeDelta.y));
+        foreach (var tile in tiles)
+            UnityEngine.Object.Destroy(tile.gameObject);
+        Engine.Step(Dt);
+        Engine.Step(Dt);
+        Assert.Equal((1, 1, new Vector2(380, 280)), (grid.rows, grid.columns, grid.cellSize));
         UnityEngine.Object.Destroy(grid.gameObject);
         Engine.Step(Dt);
     }

@@ -49,6 +49,7 @@ namespace UnityEngine
     {
         public const float Deg2Rad = (float)(Math.PI / 180);
         public static float Max(params float[] values) => values.Max();
+        public static int Max(params int[] values) => values.Max();
         public static float Tan(float f) => MathF.Tan(f);
         public static float Sqrt(float f) => MathF.Sqrt(f);
         public static int CeilToInt(float f) => (int)MathF.Ceiling(f);
