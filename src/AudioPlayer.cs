@@ -321,7 +321,7 @@ public class AudioPlayer : MonoBehaviour
                     else
                     {
                         Texture2D c = DownloadHandlerTexture.GetContent(rythm);
-                        Sprite s = Sprite.Create(c, new Rect(0.0f, 0.0f, c.width, c.height), new Vector2(c.width / 2, c.height / 2));
+                        Sprite s = Sprite.Create(c, new Rect(0.0f, 0.0f, c.width, c.height), new Vector2(0.5f, 0.5f));
                         tempMedia.chordsSprite = s;
                     }
                 }
@@ -1068,8 +1068,8 @@ public class AudioPlayer : MonoBehaviour
 
     void UpdateDownloadText()
     {
-        downloadedText.text = downloadedSongs.ToString() + " / " + myMixList.Count.ToString();
-        playlistDownloadedText.text = downloadedSongs.ToString() + " / " + myMixList.Count.ToString();
+        downloadedText.text = downloadedSongs.ToString() + " / " + (myMixList.Count + myRythmList.Count).ToString();
+        playlistDownloadedText.text = downloadedSongs.ToString() + " / " + (myMixList.Count + myRythmList.Count).ToString();
     }
     public void UpdatedGuestDownloadText()
     {

@@ -134,11 +134,11 @@ public class FetchMedia : MonoBehaviour
                     if (request.isNetworkError || request.isHttpError)
                     {
                         Debug.LogError(request.error);
-                        break;
+                        continue;
                     }
 
                     Texture2D texture = DownloadHandlerTexture.GetContent(request);
-                    track.artistImage = Sprite.Create(texture, new Rect(0f, 0f, texture.width, texture.height), new Vector2(texture.width / 2, texture.height / 2));
+                    track.artistImage = Sprite.Create(texture, new Rect(0f, 0f, texture.width, texture.height), new Vector2(0.5f, 0.5f));
                 }
             }
         }

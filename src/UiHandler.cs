@@ -293,7 +293,7 @@ public class UiHandler : MonoBehaviour
         playerhandlerlist[currentActivePlayer].songText.text = _songName;
         playerhandlerlist[currentActivePlayer].tuningText.text = "Tuning: " + _tuning;
         playerhandlerlist[currentActivePlayer].capoText.text = "Capo: " + _capo;
-        playerhandlerlist[currentActivePlayer].chordsText.text = "Chords:\nDEBUG" + _chords;
+        playerhandlerlist[currentActivePlayer].chordsText.text = "Chords:\n" + _chords;
         playerhandlerlist[currentActivePlayer].backgroundArtistImage.sprite = _artistImage;
         playerhandlerlist[currentActivePlayer].chordsImage.sprite = _chordsImage;
         playerhandlerlist[currentActivePlayer].bigChordsImage.sprite = _chordsImage;
@@ -302,7 +302,7 @@ public class UiHandler : MonoBehaviour
         playerhandlerlist[currentActivePlayer].blSongText.text = _songName;
         playerhandlerlist[currentActivePlayer].blTuningText.text = "Tuning: " + _tuning;
         playerhandlerlist[currentActivePlayer].blCapoText.text = "Capo: " + _capo;
-        playerhandlerlist[currentActivePlayer].blChordsText.text = "Chords:\nDEBUG" + _chords;
+        playerhandlerlist[currentActivePlayer].blChordsText.text = "Chords:\n" + _chords;
         playerhandlerlist[currentActivePlayer].blBackgroundArtistImage.sprite = _artistImage;
     }
 
