@@ -113,14 +113,12 @@ public class AudioPlayer : MonoBehaviour
 
     IEnumerator FillAudioSourceHandler(MyMedia media, MediaHolder holder)
     {
-        MediaHolder tempHolder = holder;
-        MyMedia tempMedia = media;
         if (media.isMixTrack)
         {
 
-            if (tempMedia.rythmTrack == null && tempMedia.rythmUrl != null)
+            if (media.rythmTrack == null && media.rythmUrl != null)
             {
-                using (UnityWebRequest rythm = UnityWebRequestMultimedia.GetAudioClip(tempMedia.rythmUrl, AudioType.OGGVORBIS))
+                using (UnityWebRequest rythm = UnityWebRequestMultimedia.GetAudioClip(media.rythmUrl, AudioType.OGGVORBIS))
                 {
                     yield return rythm.SendWebRequest();
                     {
@@ -131,8 +129,7 @@ public class AudioPlayer : MonoBehaviour
                         }
                         else
                         {
-                            AudioClip c = DownloadHandlerAudioClip.GetContent(rythm);
-                            tempMedia.rythmTrack = c;
+                            media.rythmTrack = DownloadHandlerAudioClip.GetContent(rythm);
                         }
                     }
                 }
@@ -140,9 +137,9 @@ public class AudioPlayer : MonoBehaviour
         }
         else if (!media.isMixTrack)
         {
-            if (tempMedia.fullTrack == null && tempMedia.rythmUrl != null)
+            if (media.fullTrack == null && media.rythmUrl != null)
             {
-                using (UnityWebRequest rythm = UnityWebRequestMultimedia.GetAudioClip(tempMedia.rythmUrl, AudioType.OGGVORBIS))
+                using (UnityWebRequest rythm = UnityWebRequestMultimedia.GetAudioClip(media.rythmUrl, AudioType.OGGVORBIS))
                 {
                     yield return rythm.SendWebRequest();
                     {
@@ -153,16 +150,15 @@ public class AudioPlayer : MonoBehaviour
                         }
                         else
                         {
-                            AudioClip c = DownloadHandlerAudioClip.GetContent(rythm);
-                            tempMedia.fullTrack = c;
+                            media.fullTrack = DownloadHandlerAudioClip.GetContent(rythm);
                         }
                     }
                 }
             }
         }
-        if (tempMedia.fullTrack == null && tempMedia.mixMasterUrl != null)
+        if (media.fullTrack == null && media.mixMasterUrl != null)
         {
-            using (UnityWebRequest rythm = UnityWebRequestMultimedia.GetAudioClip(tempMedia.mixMasterUrl, AudioType.OGGVORBIS))
+            using (UnityWebRequest rythm = UnityWebRequestMultimedia.GetAudioClip(media.mixMasterUrl, AudioType.OGGVORBIS))
             {
                 yield return rythm.SendWebRequest();
                 {
@@ -173,17 +169,16 @@ public class AudioPlayer : MonoBehaviour
                     }
                     else
                     {
-                        AudioClip c = DownloadHandlerAudioClip.GetContent(rythm);
-                        tempMedia.fullTrack = c;
+                        media.fullTrack = DownloadHandlerAudioClip.GetContent(rythm);
                     }
                 }
             }
         }
-        tempHolder.SetImageFillAmount(0.1f);
+        holder.SetImageFillAmount(0.1f);
 
-        if (tempMedia.vocalsLine == null && tempMedia.vocalUrl != null)
+        if (media.vocalsLine == null && media.vocalUrl != null)
         {
-            using (UnityWebRequest rythm = UnityWebRequestMultimedia.GetAudioClip(tempMedia.vocalUrl, AudioType.OGGVORBIS))
+            using (UnityWebRequest rythm = UnityWebRequestMultimedia.GetAudioClip(media.vocalUrl, AudioType.OGGVORBIS))
             {
                 yield return rythm.SendWebRequest();
                 {
@@ -194,17 +189,16 @@ public class AudioPlayer : MonoBehaviour
                     }
                     else
                     {
-                        AudioClip c = DownloadHandlerAudioClip.GetContent(rythm);
-                        tempMedia.vocalsLine = c;
+                        media.vocalsLine = DownloadHandlerAudioClip.GetContent(rythm);
                     }
                 }
             }
         }
-        tempHolder.SetImageFillAmount(0.2f);
+        holder.SetImageFillAmount(0.2f);
 
-        if (tempMedia.clickLine == null && tempMedia.clickUrl != null)
+        if (media.clickLine == null && media.clickUrl != null)
         {
-            using (UnityWebRequest rythm = UnityWebRequestMultimedia.GetAudioClip(tempMedia.clickUrl, AudioType.OGGVORBIS))
+            using (UnityWebRequest rythm = UnityWebRequestMultimedia.GetAudioClip(media.clickUrl, AudioType.OGGVORBIS))
             {
                 yield return rythm.SendWebRequest();
                 {
@@ -215,17 +209,16 @@ public class AudioPlayer : MonoBehaviour
                     }
                     else
                     {
-                        AudioClip c = DownloadHandlerAudioClip.GetContent(rythm);
-                        tempMedia.clickLine = c;
+                        media.clickLine = DownloadHandlerAudioClip.GetContent(rythm);
                     }
                 }
             }
         }
-        tempHolder.SetImageFillAmount(0.3f);
+        holder.SetImageFillAmount(0.3f);
 
-        if (tempMedia.leadLine == null && tempMedia.leadUrl != null)
+        if (media.leadLine == null && media.leadUrl != null)
         {
-            using (UnityWebRequest rythm = UnityWebRequestMultimedia.GetAudioClip(tempMedia.leadUrl, AudioType.OGGVORBIS))
+            using (UnityWebRequest rythm = UnityWebRequestMultimedia.GetAudioClip(media.leadUrl, AudioType.OGGVORBIS))
             {
                 yield return rythm.SendWebRequest();
                 {
@@ -236,17 +229,16 @@ public class AudioPlayer : MonoBehaviour
                     }
                     else
                     {
-                        AudioClip c = DownloadHandlerAudioClip.GetContent(rythm);
-                        tempMedia.leadLine = c;
+                        media.leadLine = DownloadHandlerAudioClip.GetContent(rythm);
                     }
                 }
             }
         }
-        tempHolder.SetImageFillAmount(0.4f);
+        holder.SetImageFillAmount(0.4f);
 
-        if (tempMedia.drumLine == null && tempMedia.drumUrl != null)
+        if (media.drumLine == null && media.drumUrl != null)
         {
-            using (UnityWebRequest rythm = UnityWebRequestMultimedia.GetAudioClip(tempMedia.drumUrl, AudioType.OGGVORBIS))
+            using (UnityWebRequest rythm = UnityWebRequestMultimedia.GetAudioClip(media.drumUrl, AudioType.OGGVORBIS))
             {
                 yield return rythm.SendWebRequest();
                 {
@@ -257,17 +249,16 @@ public class AudioPlayer : MonoBehaviour
                     }
                     else
                     {
-                        AudioClip c = DownloadHandlerAudioClip.GetContent(rythm);
-                        tempMedia.drumLine = c;
+                        media.drumLine = DownloadHandlerAudioClip.GetContent(rythm);
                     }
                 }
             }
         }
-        tempHolder.SetImageFillAmount(0.5f);
+        holder.SetImageFillAmount(0.5f);
 
-        if (tempMedia.bassLine == null && tempMedia.bassUrl != null)
+        if (media.bassLine == null && media.bassUrl != null)
         {
-            using (UnityWebRequest rythm = UnityWebRequestMultimedia.GetAudioClip(tempMedia.bassUrl, AudioType.OGGVORBIS))
+            using (UnityWebRequest rythm = UnityWebRequestMultimedia.GetAudioClip(media.bassUrl, AudioType.OGGVORBIS))
             {
                 yield return rythm.SendWebRequest();
                 {
@@ -278,17 +269,16 @@ public class AudioPlayer : MonoBehaviour
                     }
                     else
                     {
-                        AudioClip c = DownloadHandlerAudioClip.GetContent(rythm);
-                        tempMedia.bassLine = c;
+                        media.bassLine = DownloadHandlerAudioClip.GetContent(rythm);
                     }
                 }
             }
         }
-        tempHolder.SetImageFillAmount(0.6f);
+        holder.SetImageFillAmount(0.6f);
 
-        if (tempMedia.otherLine == null && tempMedia.otherUrl != null)
+        if (media.otherLine == null && media.otherUrl != null)
         {
-            using (UnityWebRequest rythm = UnityWebRequestMultimedia.GetAudioClip(tempMedia.otherUrl, AudioType.OGGVORBIS))
+            using (UnityWebRequest rythm = UnityWebRequestMultimedia.GetAudioClip(media.otherUrl, AudioType.OGGVORBIS))
             {
                 yield return rythm.SendWebRequest();
                 {
@@ -299,17 +289,16 @@ public class AudioPlayer : MonoBehaviour
                     }
                     else
                     {
-                        AudioClip c = DownloadHandlerAudioClip.GetContent(rythm);
-                        tempMedia.otherLine = c;
+                        media.otherLine = DownloadHandlerAudioClip.GetContent(rythm);
                     }
                 }
             }
         }
-        tempHolder.SetImageFillAmount(0.7f);
+        holder.SetImageFillAmount(0.7f);
 
-        if (tempMedia.chordsSprite == null && tempMedia.chordsImageUrl != null)
+        if (media.chordsSprite == null && media.chordsImageUrl != null)
         {
-            using (UnityWebRequest rythm = UnityWebRequestTexture.GetTexture(tempMedia.chordsImageUrl))
+            using (UnityWebRequest rythm = UnityWebRequestTexture.GetTexture(media.chordsImageUrl))
             {
                 yield return rythm.SendWebRequest();
                 {
@@ -320,18 +309,16 @@ public class AudioPlayer : MonoBehaviour
                     }
                     else
                     {
-                        Texture2D c = DownloadHandlerTexture.GetContent(rythm);
-                        Sprite s = Sprite.Create(c, new Rect(0.0f, 0.0f, c.width, c.height), new Vector2(0.5f, 0.5f));
-                        tempMedia.chordsSprite = s;
+                        Texture2D texture = DownloadHandlerTexture.GetContent(rythm);
+                        media.chordsSprite = Sprite.Create(texture, new Rect(0.0f, 0.0f, texture.width, texture.height), new Vector2(0.5f, 0.5f));
                     }
                 }
             }
         }
-        tempHolder.SetImageFillAmount(1f);
+        holder.SetImageFillAmount(1f);
         downloadedSongs++;
         UpdateDownloadText();
 
-        media = tempMedia;
         yield return media;
     }
 
