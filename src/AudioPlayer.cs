@@ -118,18 +118,18 @@ public class AudioPlayer : MonoBehaviour
 
             if (media.rythmTrack == null && media.rythmUrl != null)
             {
-                using (UnityWebRequest rythm = UnityWebRequestMultimedia.GetAudioClip(media.rythmUrl, AudioType.OGGVORBIS))
+                using (UnityWebRequest request = UnityWebRequestMultimedia.GetAudioClip(media.rythmUrl, AudioType.OGGVORBIS))
                 {
-                    yield return rythm.SendWebRequest();
+                    yield return request.SendWebRequest();
                     {
-                        if (rythm.isNetworkError || rythm.isHttpError)
+                        if (request.isNetworkError || request.isHttpError)
                         {
-                            Debug.LogError(rythm.error);
+                            Debug.LogError(request.error);
                             yield break;
                         }
                         else
                         {
-                            media.rythmTrack = DownloadHandlerAudioClip.GetContent(rythm);
+                            media.rythmTrack = DownloadHandlerAudioClip.GetContent(request);
                         }
                     }
                 }
@@ -139,18 +139,18 @@ public class AudioPlayer : MonoBehaviour
         {
             if (media.fullTrack == null && media.rythmUrl != null)
             {
-                using (UnityWebRequest rythm = UnityWebRequestMultimedia.GetAudioClip(media.rythmUrl, AudioType.OGGVORBIS))
+                using (UnityWebRequest request = UnityWebRequestMultimedia.GetAudioClip(media.rythmUrl, AudioType.OGGVORBIS))
                 {
-                    yield return rythm.SendWebRequest();
+                    yield return request.SendWebRequest();
                     {
-                        if (rythm.isNetworkError || rythm.isHttpError)
+                        if (request.isNetworkError || request.isHttpError)
                         {
-                            Debug.LogError(rythm.error);
+                            Debug.LogError(request.error);
                             yield break;
                         }
                         else
                         {
-                            media.fullTrack = DownloadHandlerAudioClip.GetContent(rythm);
+                            media.fullTrack = DownloadHandlerAudioClip.GetContent(request);
                         }
                     }
                 }
@@ -158,18 +158,18 @@ public class AudioPlayer : MonoBehaviour
         }
         if (media.fullTrack == null && media.mixMasterUrl != null)
         {
-            using (UnityWebRequest rythm = UnityWebRequestMultimedia.GetAudioClip(media.mixMasterUrl, AudioType.OGGVORBIS))
+            using (UnityWebRequest request = UnityWebRequestMultimedia.GetAudioClip(media.mixMasterUrl, AudioType.OGGVORBIS))
             {
-                yield return rythm.SendWebRequest();
+                yield return request.SendWebRequest();
                 {
-                    if (rythm.isNetworkError || rythm.isHttpError)
+                    if (request.isNetworkError || request.isHttpError)
                     {
-                        Debug.LogError(rythm.error);
+                        Debug.LogError(request.error);
                         yield break;
                     }
                     else
                     {
-                        media.fullTrack = DownloadHandlerAudioClip.GetContent(rythm);
+                        media.fullTrack = DownloadHandlerAudioClip.GetContent(request);
                     }
                 }
             }
@@ -178,18 +178,18 @@ public class AudioPlayer : MonoBehaviour
 
         if (media.vocalsLine == null && media.vocalUrl != null)
         {
-            using (UnityWebRequest rythm = UnityWebRequestMultimedia.GetAudioClip(media.vocalUrl, AudioType.OGGVORBIS))
+            using (UnityWebRequest request = UnityWebRequestMultimedia.GetAudioClip(media.vocalUrl, AudioType.OGGVORBIS))
             {
-                yield return rythm.SendWebRequest();
+                yield return request.SendWebRequest();
                 {
-                    if (rythm.isNetworkError || rythm.isHttpError)
+                    if (request.isNetworkError || request.isHttpError)
                     {
-                        Debug.LogError(rythm.error);
+                        Debug.LogError(request.error);
                         yield break;
                     }
                     else
                     {
-                        media.vocalsLine = DownloadHandlerAudioClip.GetContent(rythm);
+                        media.vocalsLine = DownloadHandlerAudioClip.GetContent(request);
                     }
                 }
             }
@@ -198,18 +198,18 @@ public class AudioPlayer : MonoBehaviour
 
         if (media.clickLine == null && media.clickUrl != null)
         {
-            using (UnityWebRequest rythm = UnityWebRequestMultimedia.GetAudioClip(media.clickUrl, AudioType.OGGVORBIS))
+            using (UnityWebRequest request = UnityWebRequestMultimedia.GetAudioClip(media.clickUrl, AudioType.OGGVORBIS))
             {
-                yield return rythm.SendWebRequest();
+                yield return request.SendWebRequest();
                 {
-                    if (rythm.isNetworkError || rythm.isHttpError)
+                    if (request.isNetworkError || request.isHttpError)
                     {
-                        Debug.LogError(rythm.error);
+                        Debug.LogError(request.error);
                         yield break;
                     }
                     else
                     {
-                        media.clickLine = DownloadHandlerAudioClip.GetContent(rythm);
+                        media.clickLine = DownloadHandlerAudioClip.GetContent(request);
                     }
                 }
             }
@@ -218,18 +218,18 @@ public class AudioPlayer : MonoBehaviour
 
         if (media.leadLine == null && media.leadUrl != null)
         {
-            using (UnityWebRequest rythm = UnityWebRequestMultimedia.GetAudioClip(media.leadUrl, AudioType.OGGVORBIS))
+            using (UnityWebRequest request = UnityWebRequestMultimedia.GetAudioClip(media.leadUrl, AudioType.OGGVORBIS))
             {
-                yield return rythm.SendWebRequest();
+                yield return request.SendWebRequest();
                 {
-                    if (rythm.isNetworkError || rythm.isHttpError)
+                    if (request.isNetworkError || request.isHttpError)
                     {
-                        Debug.LogError(rythm.error);
+                        Debug.LogError(request.error);
                         yield break;
                     }
                     else
                     {
-                        media.leadLine = DownloadHandlerAudioClip.GetContent(rythm);
+                        media.leadLine = DownloadHandlerAudioClip.GetContent(request);
                     }
                 }
             }
@@ -238,18 +238,18 @@ public class AudioPlayer : MonoBehaviour
 
         if (media.drumLine == null && media.drumUrl != null)
         {
-            using (UnityWebRequest rythm = UnityWebRequestMultimedia.GetAudioClip(media.drumUrl, AudioType.OGGVORBIS))
+            using (UnityWebRequest request = UnityWebRequestMultimedia.GetAudioClip(media.drumUrl, AudioType.OGGVORBIS))
             {
-                yield return rythm.SendWebRequest();
+                yield return request.SendWebRequest();
                 {
-                    if (rythm.isNetworkError || rythm.isHttpError)
+                    if (request.isNetworkError || request.isHttpError)
                     {
-                        Debug.LogError(rythm.error);
+                        Debug.LogError(request.error);
                         yield break;
                     }
                     else
                     {
-                        media.drumLine = DownloadHandlerAudioClip.GetContent(rythm);
+                        media.drumLine = DownloadHandlerAudioClip.GetContent(request);
                     }
                 }
             }
@@ -258,18 +258,18 @@ public class AudioPlayer : MonoBehaviour
 
         if (media.bassLine == null && media.bassUrl != null)
         {
-            using (UnityWebRequest rythm = UnityWebRequestMultimedia.GetAudioClip(media.bassUrl, AudioType.OGGVORBIS))
+            using (UnityWebRequest request = UnityWebRequestMultimedia.GetAudioClip(media.bassUrl, AudioType.OGGVORBIS))
             {
-                yield return rythm.SendWebRequest();
+                yield return request.SendWebRequest();
                 {
-                    if (rythm.isNetworkError || rythm.isHttpError)
+                    if (request.isNetworkError || request.isHttpError)
                     {
-                        Debug.LogError(rythm.error);
+                        Debug.LogError(request.error);
                         yield break;
                     }
                     else
                     {
-                        media.bassLine = DownloadHandlerAudioClip.GetContent(rythm);
+                        media.bassLine = DownloadHandlerAudioClip.GetContent(request);
                     }
                 }
             }
@@ -278,18 +278,18 @@ public class AudioPlayer : MonoBehaviour
 
         if (media.otherLine == null && media.otherUrl != null)
         {
-            using (UnityWebRequest rythm = UnityWebRequestMultimedia.GetAudioClip(media.otherUrl, AudioType.OGGVORBIS))
+            using (UnityWebRequest request = UnityWebRequestMultimedia.GetAudioClip(media.otherUrl, AudioType.OGGVORBIS))
             {
-                yield return rythm.SendWebRequest();
+                yield return request.SendWebRequest();
                 {
-                    if (rythm.isNetworkError || rythm.isHttpError)
+                    if (request.isNetworkError || request.isHttpError)
                     {
-                        Debug.LogError(rythm.error);
+                        Debug.LogError(request.error);
                         yield break;
                     }
                     else
                     {
-                        media.otherLine = DownloadHandlerAudioClip.GetContent(rythm);
+                        media.otherLine = DownloadHandlerAudioClip.GetContent(request);
                     }
                 }
             }
@@ -298,18 +298,18 @@ public class AudioPlayer : MonoBehaviour
 
         if (media.chordsSprite == null && media.chordsImageUrl != null)
         {
-            using (UnityWebRequest rythm = UnityWebRequestTexture.GetTexture(media.chordsImageUrl))
+            using (UnityWebRequest request = UnityWebRequestTexture.GetTexture(media.chordsImageUrl))
             {
-                yield return rythm.SendWebRequest();
+                yield return request.SendWebRequest();
                 {
-                    if (rythm.isNetworkError || rythm.isHttpError)
+                    if (request.isNetworkError || request.isHttpError)
                     {
-                        Debug.LogError(rythm.error);
+                        Debug.LogError(request.error);
                         yield break;
                     }
                     else
                     {
-                        Texture2D texture = DownloadHandlerTexture.GetContent(rythm);
+                        Texture2D texture = DownloadHandlerTexture.GetContent(request);
                         media.chordsSprite = Sprite.Create(texture, new Rect(0.0f, 0.0f, texture.width, texture.height), new Vector2(0.5f, 0.5f));
                     }
                 }
@@ -396,27 +396,27 @@ public class AudioPlayer : MonoBehaviour
     }
     void ShowFullTrackLength()
     {
-        int min = currentFullTrackLength % 60;
-        int hours = (currentFullTrackLength / 60) % 60;
-        string playTime = hours.ToString("D2") + ":" + min.ToString("D2") + ":" + Milliseconds(sources.masterSource.clip.length);
+        int seconds = currentFullTrackLength % 60;
+        int minutes = (currentFullTrackLength / 60) % 60;
+        string playTime = minutes.ToString("D2") + ":" + seconds.ToString("D2") + ":" + Milliseconds(sources.masterSource.clip.length);
 
-        SetVerseDooflers();
+        SetVerseMarkers();
         //print on full timer box
         UiHandler.instance.SetFullTimeText(playTime);
     }
-    void SetVerseDooflers()
+    void SetVerseMarkers()
     {
-        //turn off all dooflers
+        //turn off all verse markers
         UiHandler.instance.playerhandlerlist[UiHandler.instance.currentActivePlayer].versePool.DeActivateAllPooledObjects();
         for (int i = 0; i < playList[currentTrack].versesList.Count; i++)
         {
             GameObject go = UiHandler.instance.playerhandlerlist[UiHandler.instance.currentActivePlayer].versePool.GetPooledObject();
             if (go != null)
             {
-                Slider versePosDoofler = go.GetComponent<Slider>();
+                Slider verseMarker = go.GetComponent<Slider>();
                 float versePos = playList[currentTrack].versesList[i].verseStart;
                 
-                versePosDoofler.value = versePos / currentFullTrackLength;
+                verseMarker.value = versePos / currentFullTrackLength;
                 go.SetActive(true);
             }
         }
@@ -425,7 +425,7 @@ public class AudioPlayer : MonoBehaviour
     public void PlayCurrentTrack()
     {
         isPaused = false;
-        TheMagicPlayer();
+        PlaySources();
     }
     void LoadCurrentTrack()
     {
@@ -437,14 +437,14 @@ public class AudioPlayer : MonoBehaviour
         UiHandler.instance.SwitchPlaySprite(true);
 
         // set audio sources;
-        StopAudioSourceWithoutCkicking(sources.masterSource);
-        StopAudioSourceWithoutCkicking(sources.rythmSource);
-        StopAudioSourceWithoutCkicking(sources.vocalsSource);
-        StopAudioSourceWithoutCkicking(sources.drumSource);
-        StopAudioSourceWithoutCkicking(sources.bassSource);
-        StopAudioSourceWithoutCkicking(sources.leadSource);
-        StopAudioSourceWithoutCkicking(sources.otherSource);
-        StopAudioSourceWithoutCkicking(sources.clickSource);
+        StopAudioSourceWithoutClicking(sources.masterSource);
+        StopAudioSourceWithoutClicking(sources.rythmSource);
+        StopAudioSourceWithoutClicking(sources.vocalsSource);
+        StopAudioSourceWithoutClicking(sources.drumSource);
+        StopAudioSourceWithoutClicking(sources.bassSource);
+        StopAudioSourceWithoutClicking(sources.leadSource);
+        StopAudioSourceWithoutClicking(sources.otherSource);
+        StopAudioSourceWithoutClicking(sources.clickSource);
 
         stopFlag = true;
         sources.masterSource.clip = playList[currentTrack].fullTrack;
@@ -482,7 +482,7 @@ public class AudioPlayer : MonoBehaviour
         //AFTER TRACK LOADED
         trackLoaded = true;
     }
-    void TheMagicPlayer()
+    void PlaySources()
     {
         if (sources.masterSource.clip == null)
             return;
@@ -572,9 +572,9 @@ public class AudioPlayer : MonoBehaviour
 
     void ShowPlayTime()
     {
-        int min = currentTrackTime % 60;
-        int hours = (currentTrackTime / 60) % 60;
-        string playTime = hours.ToString("D2") + ":" + min.ToString("D2") + ":" + Milliseconds(sources.masterSource.time);
+        int seconds = currentTrackTime % 60;
+        int minutes = (currentTrackTime / 60) % 60;
+        string playTime = minutes.ToString("D2") + ":" + seconds.ToString("D2") + ":" + Milliseconds(sources.masterSource.time);
         UiHandler.instance.SetCurrentTimeText(playTime);
 
         if (!dragTimeSlider)
@@ -597,14 +597,14 @@ public class AudioPlayer : MonoBehaviour
         if (sources.masterSource.clip == null)
             return;
 
-        StopAudioSourceWithoutCkicking(sources.masterSource);
-        StopAudioSourceWithoutCkicking(sources.rythmSource);
-        StopAudioSourceWithoutCkicking(sources.vocalsSource);
-        StopAudioSourceWithoutCkicking(sources.drumSource);
-        StopAudioSourceWithoutCkicking(sources.bassSource);
-        StopAudioSourceWithoutCkicking(sources.leadSource);
-        StopAudioSourceWithoutCkicking(sources.otherSource);
-        StopAudioSourceWithoutCkicking(sources.clickSource);
+        StopAudioSourceWithoutClicking(sources.masterSource);
+        StopAudioSourceWithoutClicking(sources.rythmSource);
+        StopAudioSourceWithoutClicking(sources.vocalsSource);
+        StopAudioSourceWithoutClicking(sources.drumSource);
+        StopAudioSourceWithoutClicking(sources.bassSource);
+        StopAudioSourceWithoutClicking(sources.leadSource);
+        StopAudioSourceWithoutClicking(sources.otherSource);
+        StopAudioSourceWithoutClicking(sources.clickSource);
 
         stopFlag = true;
         if (UiHandler.instance.GetLoopSliderState())
@@ -626,7 +626,7 @@ public class AudioPlayer : MonoBehaviour
 
     }
     Dictionary<AudioSource, float> fadeVolumes = new Dictionary<AudioSource, float>(); // volume of each fading source before its fade
-    void StopAudioSourceWithoutCkicking(AudioSource _source)
+    void StopAudioSourceWithoutClicking(AudioSource _source)
     {
         if (!fadeVolumes.ContainsKey(_source))
             StartCoroutine(FadeOutAudioSource(_source, 0.2f));
@@ -779,10 +779,10 @@ public class AudioPlayer : MonoBehaviour
     public void HoldStartLoopSlider()
     {
         float loopStart = sources.masterSource.clip.length * UiHandler.instance.GetStartLoopTrackSliderValue();
-        int min = (int)loopStart;
-        int secs = (int)loopStart % 60;
-        int hours = (min / 60) % 60;
-        string timerTag = hours.ToString("D2") + ":" + secs.ToString("D2") + ":" + Milliseconds(loopStart);
+        int totalSeconds = (int)loopStart;
+        int seconds = (int)loopStart % 60;
+        int minutes = (totalSeconds / 60) % 60;
+        string timerTag = minutes.ToString("D2") + ":" + seconds.ToString("D2") + ":" + Milliseconds(loopStart);
 
         UiHandler.instance.SetStartLoopText(timerTag);
         dragStartLoopSlider = true;
@@ -814,10 +814,10 @@ public class AudioPlayer : MonoBehaviour
     public void HoldLoopSlider()
     {
         float loopEnd = sources.masterSource.clip.length * UiHandler.instance.GetEndLoopTrackSliderValue();
-        int min = (int)loopEnd;
-        int secs = (int)loopEnd % 60;
-        int hours = (min / 60) % 60;
-        string timerTag = hours.ToString("D2") + ":" + secs.ToString("D2") + ":" + Milliseconds(loopEnd);
+        int totalSeconds = (int)loopEnd;
+        int seconds = (int)loopEnd % 60;
+        int minutes = (totalSeconds / 60) % 60;
+        string timerTag = minutes.ToString("D2") + ":" + seconds.ToString("D2") + ":" + Milliseconds(loopEnd);
         UiHandler.instance.SetEndLoopText(timerTag);
         dragEndLoopSlider = true;
 
@@ -1021,15 +1021,15 @@ public class AudioPlayer : MonoBehaviour
 
     public class ItemToDownload
     {
-        public MyMedia m;
-        public MediaHolder h;
+        public MyMedia media;
+        public MediaHolder holder;
 
     }
     public void DownloadThisMedia(MyMedia media, MediaHolder holder)
     {
         ItemToDownload item = new ItemToDownload();
-        item.m = media;
-        item.h = holder;
+        item.media = media;
+        item.holder = holder;
 
         downloadList.Add(item);
 
@@ -1048,7 +1048,7 @@ public class AudioPlayer : MonoBehaviour
             ItemToDownload item = downloadList[0];
             downloadList.RemoveAt(0);
 
-            yield return StartCoroutine(FillAudioSourceHandler(item.m, item.h));
+            yield return StartCoroutine(FillAudioSourceHandler(item.media, item.holder));
         }
         isDownloading = false;
     }
