@@ -42,7 +42,7 @@ public static class Scenes
         var panels = new[] { "MixPlayer", "RythmPlayer" }.Select(name => Child(name, ui.gameObject).AddComponent<CanvasGroup>()).ToArray();
         foreach (var panel in panels)
         {
-            var player = Fill(new UiHandler.p { playerName = panel.name }, panel.gameObject);
+            var player = Fill(new UiHandler.PlayerHandler { playerName = panel.name }, panel.gameObject);
             player.versePool.objectToPool = Prefab(Make<Slider>("VerseMarker"));
             Grid(player.playerGrid);
             ui.playerhandlerlist.Add(player);

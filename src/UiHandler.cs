@@ -8,7 +8,7 @@ public class UiHandler : MonoBehaviour
     int currentId;
     public static UiHandler instance;
 
-    public List<p> playerhandlerlist = new List<p>();
+    public List<PlayerHandler> playerhandlerlist = new List<PlayerHandler>();
 
     public Sprite mixerOnSprite, mixerOffSprite;
 
@@ -49,7 +49,7 @@ public class UiHandler : MonoBehaviour
 
 
     [System.Serializable]
-    public class p 
+    public class PlayerHandler
     {
 
         public string playerName;
@@ -319,11 +319,11 @@ public class UiHandler : MonoBehaviour
     public void CreatePlayList(string artist, string title,int id, int playerId, Sprite artistSprite)
     {
         currentActivePlayer = playerId;
-        GameObject tellList = Instantiate(trackPrefab, playerhandlerlist[currentActivePlayer].playerGrid, false);
-        TrackHolder holder = tellList.GetComponent<TrackHolder>();
+        GameObject trackObject = Instantiate(trackPrefab, playerhandlerlist[currentActivePlayer].playerGrid, false);
+        TrackHolder holder = trackObject.GetComponent<TrackHolder>();
 
         AudioPlayer.instance.trackHolderList.Add(holder);
-        holderList.Add(tellList);
+        holderList.Add(trackObject);
         holder.UpdateTrackHolder(artist, title, id, artistSprite);
         playerhandlerlist[currentActivePlayer].endLoopTimeText.gameObject.SetActive(false);
         playerhandlerlist[currentActivePlayer].startLoopTimeText.gameObject.SetActive(false);
