@@ -184,7 +184,7 @@ public class FetchMedia : MonoBehaviour
         }
     }
 
-    public void DownlodTrackWithId(int _songId, MediaHolder holder)
+    public void DownloadTrackWithId(int _songId, MediaHolder holder)
     {
         AudioPlayer.instance.DownloadThisMedia(myMediaList.Find(i => i.songId == _songId), holder);
     }

@@ -90,11 +90,11 @@ public class LoginHandler : MonoBehaviour
             else
             {
 
-                string jsonString = www.downloadHandler.text;
+                string token = www.downloadHandler.text;
 
-                User.token = jsonString.Trim();
+                User.token = token.Trim();
                 User.serverUrl = url;
-                PlayerPrefs.SetString("token", jsonString.Trim());
+                PlayerPrefs.SetString("token", token.Trim());
                 PlayerPrefs.SetString("lastMail", username.text);
                 PlayerPrefs.SetString("lastPass", password.text);
                 isLoggedIn = true;

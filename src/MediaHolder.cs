@@ -55,7 +55,7 @@ public class MediaHolder : MonoBehaviour
 
     void DownloadClip()
     {
-        FetchMedia.instance.DownlodTrackWithId(mySongId,this);
+        FetchMedia.instance.DownloadTrackWithId(mySongId,this);
         AudioPlayer.instance.AddMediaToMixList(FetchMedia.instance.GetSongById(mySongId));
    
     }

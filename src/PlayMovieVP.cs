@@ -13,11 +13,11 @@ public class PlayMovieVP : MonoBehaviour
     {
         loadingCircle.SetActive(false);
         videoPlayer = GetComponent<VideoPlayer>();
-        videoPlayer.loopPointReached += DingDong;
+        videoPlayer.loopPointReached += OnVideoEnded;
         videoPlayer.Play();
     }
 
-    void DingDong(VideoPlayer player)
+    void OnVideoEnded(VideoPlayer player)
     {
         print("DING DONG - Video Ended");
         loadingCircle.SetActive(true);
