@@ -59,8 +59,8 @@ public class FlexibleGridLayout : LayoutGroup
         float parentWidth = rectTransform.rect.width;
         float parentHeight = rectTransform.rect.height;
 
-        float cellWidth = (((parentWidth - padding.left - padding.right) - (spacing.x *(columns -1))) / (float)columns);
-        float cellHeight = (((parentHeight - padding.top - padding.bottom) - (spacing.y * (rows - 1))) / (float)rows);
+        float cellWidth = (((parentWidth - padding.left - padding.right) - (spacing.x *(columns -1))) / columns);
+        float cellHeight = (((parentHeight - padding.top - padding.bottom) - (spacing.y * (rows - 1))) / rows);
 
         cellSize.x = fitX ? cellWidth : cellSize.x;
         cellSize.y = fitY ? cellHeight : cellSize.y;

@@ -50,7 +50,6 @@ public class TrackHolder : MonoBehaviour
         artistName.color = Color.white;
         titleName.color = Color.white;
 
-        bool isTrackSelected = AudioPlayer.instance.GetSelectedTrack() == this;
         playButton.SetActive(false);
         stopButton.SetActive(false);
     }
